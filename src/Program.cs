@@ -41,10 +41,11 @@ namespace btutil
                     if (result == true)
                     {
                         Console.WriteLine("Just Works Numeric Comparison");
+                        e.Confirm = true;
                     }
                     else
                     {
-                        Console.WriteLine("Show User Numeric Comparison: " + e.Pin);
+                        Console.WriteLine("Show User Numeric Comparison: " + e.NumberOrPasskeyAsString);
                         e.Confirm = true;
                     }
                     break;
@@ -74,7 +75,7 @@ namespace btutil
         }
 
         static void Active() {
-            BluetoothRadio.PrimaryRadio.Mode = RadioMode.Discoverable;
+            BluetoothRadio.PrimaryRadio?.Mode = RadioMode.Discoverable;
         }
 
         static void InfoLocalDevice() {

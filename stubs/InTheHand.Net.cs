@@ -72,6 +72,7 @@ namespace InTheHand.Net.Bluetooth
         public BluetoothAuthenticationMethod AuthenticationMethod { get; set; }
         public bool? JustWorksNumericComparison { get; set; }
         public string Pin { get; set; }
+        public string NumberOrPasskeyAsString { get; set; }
         public bool Confirm { get; set; }
     }
 
@@ -95,9 +96,9 @@ namespace InTheHand.Net.Bluetooth
             if (d.Info == null) return false;
             var e = new BluetoothWin32AuthenticationEventArgs { Device = d.Info, AuthenticationMethod = Enum.Parse<BluetoothAuthenticationMethod>(d.Method), JustWorksNumericComparison = d.Pin == "-" };
             bool numeric = e.AuthenticationMethod == BluetoothAuthenticationMethod.NumericComparison;
-            if (numeric) e.Pin = d.Pin;
+            if (numeric) e.NumberOrPasskeyAsString = d.Pin;
             BluetoothWin32Authentication.Handlers?.Invoke(null, e);
-            bool ok = numeric ? e.JustWorksNumericComparison == true || e.Confirm : (e.Pin ?? pin) == d.Pin;
+            bool ok = numeric ? e.Confirm : (e.Pin ?? pin) == d.Pin;
             if (ok) paired.Add(device.ToString());
             return ok;
         }
