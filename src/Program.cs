@@ -24,8 +24,7 @@ namespace btutil
 
         private static void handleAuthRequests(object sender, BluetoothWin32AuthenticationEventArgs e)
         {
-            BluetoothAuthenticationMethod method = e.AuthenticationMethod;
-            switch (method)
+            switch (e.AuthenticationMethod)
             {
                 case BluetoothAuthenticationMethod.Legacy:
                     Console.WriteLine("Legacy Authentication");
@@ -37,8 +36,7 @@ namespace btutil
                     break;
 
                 case BluetoothAuthenticationMethod.NumericComparison:
-                    bool? result = e.JustWorksNumericComparison;
-                    if (result == true)
+                    if (e.JustWorksNumericComparison == true)
                     {
                         Console.WriteLine("Just Works Numeric Comparison");
                         e.Confirm = true;
